@@ -1,7 +1,8 @@
 using System.Runtime.InteropServices;
 using System.Security;
+using System.Threading;
 
-unsafe partial class Module
+public unsafe partial class Module
 {
     [DllImport("MSVCR110.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true), SuppressUnmanagedCodeSecurity]
     public static extern uint strlen(sbyte* p0);
@@ -479,5 +480,174 @@ unsafe partial class Module
     {
         std.b* result = (dd(self, _Right, 0, 4294967295));
         return (result);
+    }
+
+    /// <summary>
+    /// Makes room for _Newsize characters and the terminator, keeping the text. A capacity from 16
+    /// up takes a block of capacity + 1 from Allocate; the old block is given back once its text is
+    /// copied.
+    /// </summary>
+    public static void Grow(std.b* self, uint _Newsize)
+    {
+        uint reserved = (*((uint*)((byte*)self + 24)));
+        if (reserved < _Newsize)
+        {
+            uint newReserved = (_Newsize | 15);
+            // Rounding up may not pass MaxSize, or capacity + 1 would wrap around.
+            if (MaxSize(self) < newReserved)
+            {
+                newReserved = (_Newsize);
+            }
+            sbyte* buffer = (Allocate(((std.r*)(self)), newReserved + 1));
+            TraitsMove(buffer, MyPtr(self), Size(self) + 1);
+            if (16 <= reserved)
+            {
+                Deallocate(((std.r*)(self)), MyPtr(self), reserved + 1);
+            }
+            (*((int*)((byte*)self + 4))) = ((int)buffer);
+            (*((int*)((byte*)self + 24))) = ((int)newReserved);
+        }
+    }
+
+    /// <summary>
+    /// Sets the size and zero-terminates the text after it, so CStr and Data read it.
+    /// </summary>
+    public static void SetSize(std.b* self, uint _Newsize)
+    {
+        sbyte terminator = (0);
+        (*((int*)((byte*)self + 20))) = ((int)_Newsize);
+        AssignChar(MyPtr(self) + _Newsize, &terminator);
+    }
+
+    /// <summary>
+    /// Assigns at most _Count characters of _Right from _Roff; 4294967295 means all of the rest.
+    /// _Right may be self: its text is then moved to the front.
+    /// </summary>
+    public static std.b* de(std.b* self, std.b* _Right, uint _Roff, uint _Count)
+    {
+        if (Size(_Right) < _Roff)
+        {
+            dy(((std._String_base*)(self)));
+        }
+        if ((Size(_Right) - _Roff) < _Count)
+        {
+            _Count = (Size(_Right) - _Roff);
+        }
+        Grow(self, _Count);
+        TraitsMove(MyPtr(self), MyPtr(_Right) + _Roff, _Count);
+        SetSize(self, _Count);
+        return (self);
+    }
+
+    /// <summary>
+    /// Assigns the _Count characters at _Ptr. A pointer into self's own text is taken from self.
+    /// </summary>
+    public static std.b* de(std.b* self, sbyte* _Ptr, uint _Count)
+    {
+        if (Inside(self, _Ptr))
+        {
+            return (de(self, self, ((uint)(_Ptr - MyPtr(self))), _Count));
+        }
+        if (MaxSize(self) < _Count)
+        {
+            dx(((std._String_base*)(self)));
+        }
+        Grow(self, _Count);
+        TraitsMove(MyPtr(self), _Ptr, _Count);
+        SetSize(self, _Count);
+        return (self);
+    }
+
+    /// <summary>
+    /// Appends at most _Count characters of _Right from _Roff; 4294967295 means all of the rest.
+    /// _Right may be self: its text is read after the growth has moved it.
+    /// </summary>
+    public static std.b* dd(std.b* self, std.b* _Right, uint _Roff, uint _Count)
+    {
+        uint size = (Size(self));
+        if (Size(_Right) < _Roff)
+        {
+            dy(((std._String_base*)(self)));
+        }
+        if ((Size(_Right) - _Roff) < _Count)
+        {
+            _Count = (Size(_Right) - _Roff);
+        }
+        if ((MaxSize(self) - size) < _Count)
+        {
+            dx(((std._String_base*)(self)));
+        }
+        Grow(self, size + _Count);
+        TraitsMove(MyPtr(self) + size, MyPtr(_Right) + _Roff, _Count);
+        SetSize(self, size + _Count);
+        return (self);
+    }
+
+    /// <summary>
+    /// Appends the _Count characters at _Ptr. A pointer into self's own text is taken from self.
+    /// </summary>
+    public static std.b* dd(std.b* self, sbyte* _Ptr, uint _Count)
+    {
+        if (Inside(self, _Ptr))
+        {
+            return (dd(self, self, ((uint)(_Ptr - MyPtr(self))), _Count));
+        }
+        uint size = (Size(self));
+        if ((MaxSize(self) - size) < _Count)
+        {
+            dx(((std._String_base*)(self)));
+        }
+        Grow(self, size + _Count);
+        TraitsMove(MyPtr(self) + size, _Ptr, _Count);
+        SetSize(self, size + _Count);
+        return (self);
+    }
+
+    /// <summary>
+    /// The first position from _Off where the _Count characters at _Ptr stand, or 4294967295. An
+    /// empty _Ptr is found at an _Off within the size.
+    /// </summary>
+    public static uint dc(std.b* self, sbyte* _Ptr, uint _Off, uint _Count)
+    {
+        uint size = (Size(self));
+        if ((_Count == 0) && (_Off <= size))
+        {
+            return (_Off);
+        }
+        if ((_Off < size) && (_Count <= (size - _Off)))
+        {
+            sbyte* text = (MyPtr(self));
+            sbyte* last = ((text + size) - _Count);
+            sbyte* candidate = (text + _Off);
+            // TraitsFind finds each candidate for the first character; the rest is compared here.
+            while (candidate <= last)
+            {
+                candidate = (TraitsFind(candidate, ((uint)(last - candidate)) + 1, _Ptr));
+                if (candidate == null)
+                {
+                    break;
+                }
+                uint matched = (1);
+                while ((matched < _Count) && ((*((sbyte*)(candidate + matched))) == (*((sbyte*)(_Ptr + matched)))))
+                {
+                    matched = (matched + 1);
+                }
+                if (matched == _Count)
+                {
+                    return ((uint)(candidate - text));
+                }
+                candidate = (candidate + 1);
+            }
+        }
+        return (4294967295);
+    }
+
+    /// <summary>
+    /// Adds a reference to a locale's implementation: the count is the int at offset 4, after its
+    /// vtable pointer.
+    /// </summary>
+    public static void cq(int _Loc)
+    {
+        Interlocked.Increment(ref (*((int*)((byte*)_Loc + 4))));
     }
 }
