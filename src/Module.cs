@@ -128,7 +128,7 @@ public unsafe partial class Module
     {
         int _Loc = (*((int*)(_Right)));
         (*((int*)(self))) = (_Loc);
-        cq((_Loc));
+        IncrementLocaleReference((_Loc));
         return (self);
     }
 
@@ -307,7 +307,7 @@ public unsafe partial class Module
         (*((int*)((byte*)self + 24))) = (15);
         (*((int*)((byte*)self + 20))) = (0);
         (*((sbyte*)((byte*)self + 4))) = (0);
-        de(self, _Right, 0, 4294967295);
+        Assign(self, _Right, 0, 4294967295);
         return (self);
     }
 
@@ -317,7 +317,7 @@ public unsafe partial class Module
         (*((int*)((byte*)self + 20))) = (0);
         (*((sbyte*)((byte*)self + 4))) = (0);
         uint length = (strlen(_Ptr));
-        de(self, _Ptr, length);
+        Assign(self, _Ptr, length);
         return (self);
     }
 
@@ -337,14 +337,14 @@ public unsafe partial class Module
     public static std.b* AssignOperator(std.b* self, sbyte* _Ptr)
     {
         uint length = (strlen(_Ptr));
-        std.b* result = (de(self, _Ptr, length));
+        std.b* result = (Assign(self, _Ptr, length));
         return (result);
     }
 
     public static std.b* AppendOperator(std.b* self, sbyte* _Ptr)
     {
         uint length = (strlen(_Ptr));
-        std.b* result = (dd(self, _Ptr, length));
+        std.b* result = (Append(self, _Ptr, length));
         return (result);
     }
 
@@ -369,21 +369,21 @@ public unsafe partial class Module
     public static uint FindString(std.b* self, sbyte* _Ptr, uint _Off)
     {
         uint length = (strlen(_Ptr));
-        uint position = (dc(self, _Ptr, _Off, length));
+        uint position = (FindString(self, _Ptr, _Off, length));
         return (position);
     }
 
     public static std.b* Append(std.b* self, sbyte* _Ptr)
     {
         uint length = (strlen(_Ptr));
-        std.b* result = (dd(self, _Ptr, length));
+        std.b* result = (Append(self, _Ptr, length));
         return (result);
     }
 
     public static std.b* Assign(std.b* self, sbyte* _Ptr)
     {
         uint length = (strlen(_Ptr));
-        std.b* result = (de(self, _Ptr, length));
+        std.b* result = (Assign(self, _Ptr, length));
         return (result);
     }
 
@@ -472,13 +472,13 @@ public unsafe partial class Module
 
     public static std.b* AppendOperator(std.b* self, std.b* _Right)
     {
-        std.b* result = (dd(self, _Right, 0, 4294967295));
+        std.b* result = (Append(self, _Right, 0, 4294967295));
         return (result);
     }
 
     public static std.b* Append(std.b* self, std.b* _Right)
     {
-        std.b* result = (dd(self, _Right, 0, 4294967295));
+        std.b* result = (Append(self, _Right, 0, 4294967295));
         return (result);
     }
 
@@ -523,7 +523,7 @@ public unsafe partial class Module
     /// Assigns at most _Count characters of _Right from _Roff; 4294967295 means all of the rest.
     /// _Right may be self: its text is then moved to the front.
     /// </summary>
-    public static std.b* de(std.b* self, std.b* _Right, uint _Roff, uint _Count)
+    public static std.b* Assign(std.b* self, std.b* _Right, uint _Roff, uint _Count)
     {
         if (Size(_Right) < _Roff)
         {
@@ -542,11 +542,11 @@ public unsafe partial class Module
     /// <summary>
     /// Assigns the _Count characters at _Ptr. A pointer into self's own text is taken from self.
     /// </summary>
-    public static std.b* de(std.b* self, sbyte* _Ptr, uint _Count)
+    public static std.b* Assign(std.b* self, sbyte* _Ptr, uint _Count)
     {
         if (Inside(self, _Ptr))
         {
-            return (de(self, self, ((uint)(_Ptr - MyPtr(self))), _Count));
+            return (Assign(self, self, ((uint)(_Ptr - MyPtr(self))), _Count));
         }
         if (MaxSize(self) < _Count)
         {
@@ -562,7 +562,7 @@ public unsafe partial class Module
     /// Appends at most _Count characters of _Right from _Roff; 4294967295 means all of the rest.
     /// _Right may be self: its text is read after the growth has moved it.
     /// </summary>
-    public static std.b* dd(std.b* self, std.b* _Right, uint _Roff, uint _Count)
+    public static std.b* Append(std.b* self, std.b* _Right, uint _Roff, uint _Count)
     {
         uint size = (Size(self));
         if (Size(_Right) < _Roff)
@@ -586,11 +586,11 @@ public unsafe partial class Module
     /// <summary>
     /// Appends the _Count characters at _Ptr. A pointer into self's own text is taken from self.
     /// </summary>
-    public static std.b* dd(std.b* self, sbyte* _Ptr, uint _Count)
+    public static std.b* Append(std.b* self, sbyte* _Ptr, uint _Count)
     {
         if (Inside(self, _Ptr))
         {
-            return (dd(self, self, ((uint)(_Ptr - MyPtr(self))), _Count));
+            return (Append(self, self, ((uint)(_Ptr - MyPtr(self))), _Count));
         }
         uint size = (Size(self));
         if ((MaxSize(self) - size) < _Count)
@@ -607,7 +607,7 @@ public unsafe partial class Module
     /// The first position from _Off where the _Count characters at _Ptr stand, or 4294967295. An
     /// empty _Ptr is found at an _Off within the size.
     /// </summary>
-    public static uint dc(std.b* self, sbyte* _Ptr, uint _Off, uint _Count)
+    public static uint FindString(std.b* self, sbyte* _Ptr, uint _Off, uint _Count)
     {
         uint size = (Size(self));
         if ((_Count == 0) && (_Off <= size))
@@ -646,7 +646,7 @@ public unsafe partial class Module
     /// Adds a reference to a locale's implementation: the count is the int at offset 4, after its
     /// vtable pointer.
     /// </summary>
-    public static void cq(int _Loc)
+    public static void IncrementLocaleReference(int _Loc)
     {
         Interlocked.Increment(ref (*((int*)((byte*)_Loc + 4))));
     }
