@@ -8,10 +8,10 @@ public unsafe partial class Module
     public static extern uint strlen(sbyte* p0);
 
     [DllImport("MSVCP110.dll", CallingConvention = CallingConvention.ThisCall, ExactSpelling = true), SuppressUnmanagedCodeSecurity]
-    public static extern void dv(std._Lockit* p0);
+    public static extern void DestroyLockit(std._Lockit* p0);
 
     [DllImport("MSVCP110.dll", CallingConvention = CallingConvention.ThisCall, ExactSpelling = true), SuppressUnmanagedCodeSecurity]
-    public static extern std._Lockit* dw(std._Lockit* p0, int p1);
+    public static extern std._Lockit* ConstructLockit(std._Lockit* p0, int p1);
 
     [DllImport("MSVCR110.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true), SuppressUnmanagedCodeSecurity]
     public static extern void free(void* p0);
@@ -47,7 +47,7 @@ public unsafe partial class Module
     public static extern void* @new(uint p0);
 
     [DllImport("MSVCP110.dll", CallingConvention = CallingConvention.ThisCall, ExactSpelling = true), SuppressUnmanagedCodeSecurity]
-    public static extern void dx(std._String_base* p0);
+    public static extern void _Xlen(std._String_base* p0);
 
     [DllImport("MSVCR110.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true), SuppressUnmanagedCodeSecurity]
     public static extern void __CxxUnregisterExceptionObject(void* p0, int p1);
@@ -62,7 +62,7 @@ public unsafe partial class Module
     public static extern int __CxxExceptionFilter(void* p0, void* p1, int p2, void* p3);
 
     [DllImport("MSVCP110.dll", CallingConvention = CallingConvention.ThisCall, ExactSpelling = true), SuppressUnmanagedCodeSecurity]
-    public static extern void dy(std._String_base* p0);
+    public static extern void _Xran(std._String_base* p0);
 
     [DllImport("MSVCR110.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true), SuppressUnmanagedCodeSecurity]
     public static extern void perror(sbyte* p0);
@@ -527,7 +527,7 @@ public unsafe partial class Module
     {
         if (Size(_Right) < _Roff)
         {
-            dy(((std._String_base*)(self)));
+            _Xran(((std._String_base*)(self)));
         }
         if ((Size(_Right) - _Roff) < _Count)
         {
@@ -550,7 +550,7 @@ public unsafe partial class Module
         }
         if (MaxSize(self) < _Count)
         {
-            dx(((std._String_base*)(self)));
+            _Xlen(((std._String_base*)(self)));
         }
         Grow(self, _Count);
         TraitsMove(MyPtr(self), _Ptr, _Count);
@@ -567,7 +567,7 @@ public unsafe partial class Module
         uint size = (Size(self));
         if (Size(_Right) < _Roff)
         {
-            dy(((std._String_base*)(self)));
+            _Xran(((std._String_base*)(self)));
         }
         if ((Size(_Right) - _Roff) < _Count)
         {
@@ -575,7 +575,7 @@ public unsafe partial class Module
         }
         if ((MaxSize(self) - size) < _Count)
         {
-            dx(((std._String_base*)(self)));
+            _Xlen(((std._String_base*)(self)));
         }
         Grow(self, size + _Count);
         TraitsMove(MyPtr(self) + size, MyPtr(_Right) + _Roff, _Count);
@@ -595,7 +595,7 @@ public unsafe partial class Module
         uint size = (Size(self));
         if ((MaxSize(self) - size) < _Count)
         {
-            dx(((std._String_base*)(self)));
+            _Xlen(((std._String_base*)(self)));
         }
         Grow(self, size + _Count);
         TraitsMove(MyPtr(self) + size, _Ptr, _Count);

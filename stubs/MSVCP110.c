@@ -4,14 +4,14 @@
 #include <stdlib.h>
 
 /* Length error: a string would grow past its largest size. */
-void dx(void *self)
+void _Xlen(void *self)
 {
     fputs("string too long\n", stderr);
     abort();
 }
 
 /* Position error: an offset past the end of a string. */
-void dy(void *self)
+void _Xran(void *self)
 {
     fputs("invalid string position\n", stderr);
     abort();
