@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 
 unsafe
 {
-    std.b path;
+    std.basic_string path;
     sbyte* separator = (sbyte*)Marshal.StringToHGlobalAnsi("/");
     Module.ConstructString(&path);
     foreach (string name in args)

@@ -294,7 +294,7 @@ public unsafe partial class Module
     /// inline in the 16 bytes at 4. From 16 upward, offset 4 holds a heap pointer instead. A
     /// capacity of 15 with size 0 is the empty inline state.
     /// </summary>
-    public static std.b* ConstructString(std.b* self)
+    public static std.basic_string* ConstructString(std.basic_string* self)
     {
         (*((int*)((byte*)self + 24))) = (15);
         (*((int*)((byte*)self + 20))) = (0);
@@ -302,7 +302,7 @@ public unsafe partial class Module
         return (self);
     }
 
-    public static std.b* ConstructString(std.b* self, std.b* _Right)
+    public static std.basic_string* ConstructString(std.basic_string* self, std.basic_string* _Right)
     {
         (*((int*)((byte*)self + 24))) = (15);
         (*((int*)((byte*)self + 20))) = (0);
@@ -311,7 +311,7 @@ public unsafe partial class Module
         return (self);
     }
 
-    public static std.b* ConstructString(std.b* self, sbyte* _Ptr)
+    public static std.basic_string* ConstructString(std.basic_string* self, sbyte* _Ptr)
     {
         (*((int*)((byte*)self + 24))) = (15);
         (*((int*)((byte*)self + 20))) = (0);
@@ -321,7 +321,7 @@ public unsafe partial class Module
         return (self);
     }
 
-    public static void TidyString(std.b* self)
+    public static void TidyString(std.basic_string* self)
     {
         // Only a capacity of 16 or more means offset 4 holds a heap pointer. An inline buffer is
         // never passed to delete.
@@ -334,21 +334,21 @@ public unsafe partial class Module
         (*((sbyte*)((byte*)self + 4))) = (0);
     }
 
-    public static std.b* AssignOperator(std.b* self, sbyte* _Ptr)
+    public static std.basic_string* AssignOperator(std.basic_string* self, sbyte* _Ptr)
     {
         uint length = (strlen(_Ptr));
-        std.b* result = (Assign(self, _Ptr, length));
+        std.basic_string* result = (Assign(self, _Ptr, length));
         return (result);
     }
 
-    public static std.b* AppendOperator(std.b* self, sbyte* _Ptr)
+    public static std.basic_string* AppendOperator(std.basic_string* self, sbyte* _Ptr)
     {
         uint length = (strlen(_Ptr));
-        std.b* result = (Append(self, _Ptr, length));
+        std.basic_string* result = (Append(self, _Ptr, length));
         return (result);
     }
 
-    public static sbyte* CStr(std.b* self)
+    public static sbyte* CStr(std.basic_string* self)
     {
         // Selects the heap or inline buffer by capacity. The pointer is invalidated by any change
         // that moves the text.
@@ -356,65 +356,65 @@ public unsafe partial class Module
         return (text);
     }
 
-    public static uint Size(std.b* self)
+    public static uint Size(std.basic_string* self)
     {
         return ((uint)(*((int*)((byte*)self + 20))));
     }
 
-    public static uint StringLength(std.b* self)
+    public static uint StringLength(std.basic_string* self)
     {
         return ((uint)(*((int*)((byte*)self + 20))));
     }
 
-    public static uint FindString(std.b* self, sbyte* _Ptr, uint _Off)
+    public static uint FindString(std.basic_string* self, sbyte* _Ptr, uint _Off)
     {
         uint length = (strlen(_Ptr));
         uint position = (FindString(self, _Ptr, _Off, length));
         return (position);
     }
 
-    public static std.b* Append(std.b* self, sbyte* _Ptr)
+    public static std.basic_string* Append(std.basic_string* self, sbyte* _Ptr)
     {
         uint length = (strlen(_Ptr));
-        std.b* result = (Append(self, _Ptr, length));
+        std.basic_string* result = (Append(self, _Ptr, length));
         return (result);
     }
 
-    public static std.b* Assign(std.b* self, sbyte* _Ptr)
+    public static std.basic_string* Assign(std.basic_string* self, sbyte* _Ptr)
     {
         uint length = (strlen(_Ptr));
-        std.b* result = (Assign(self, _Ptr, length));
+        std.basic_string* result = (Assign(self, _Ptr, length));
         return (result);
     }
 
-    public static sbyte* Data(std.b* self)
+    public static sbyte* Data(std.basic_string* self)
     {
         sbyte* text = ((16) <= (*((uint*)((byte*)self + 24)))) ? ((sbyte*)(*((int*)((byte*)self + 4)))) : ((sbyte*)((byte*)self + 4));
         return (text);
     }
 
-    public static std.x* ConstructStringValue(std.x* self, std.r* _Al)
+    public static std._String_val* ConstructStringValue(std._String_val* self, std.allocator* _Al)
     {
         return (self);
     }
 
-    public static std.r* ConstructCharAllocator(std.r* self)
+    public static std.allocator* ConstructCharAllocator(std.allocator* self)
     {
         return (self);
     }
 
-    public static std.r* ConstructCharAllocator(std.r* self, std.r* __unnamed000)
+    public static std.allocator* ConstructCharAllocator(std.allocator* self, std.allocator* __unnamed000)
     {
         return (self);
     }
 
-    public static sbyte* MyPtr(std.b* self)
+    public static sbyte* MyPtr(std.basic_string* self)
     {
         sbyte* text = ((16) <= (*((uint*)((byte*)self + 24)))) ? ((sbyte*)(*((int*)((byte*)self + 4)))) : ((sbyte*)((byte*)self + 4));
         return (text);
     }
 
-    public static void Deallocate(std.r* self, sbyte* _Ptr, uint __unnamed001)
+    public static void Deallocate(std.allocator* self, sbyte* _Ptr, uint __unnamed001)
     {
         delete(_Ptr);
     }
@@ -422,7 +422,7 @@ public unsafe partial class Module
     /// <summary>
     /// One less than AllocatorMaxSize, which leaves room for the terminating zero.
     /// </summary>
-    public static uint MaxSize(std.b* self)
+    public static uint MaxSize(std.basic_string* self)
     {
         return (4294967294);
     }
@@ -431,7 +431,7 @@ public unsafe partial class Module
     /// True only when _Ptr points into the current contents, that is from the first character up to
     /// but not including the terminator. An empty string therefore contains no pointer.
     /// </summary>
-    public static bool Inside(std.b* self, sbyte* _Ptr)
+    public static bool Inside(std.basic_string* self, sbyte* _Ptr)
     {
         sbyte* start;
         uint reserved = (*((uint*)((byte*)self + 24)));
@@ -453,13 +453,13 @@ public unsafe partial class Module
         return (false);
     }
 
-    public static sbyte* Allocate(std.r* self, uint _Count)
+    public static sbyte* Allocate(std.allocator* self, uint _Count)
     {
         sbyte* buffer = ((sbyte*)(@new(_Count)));
         return (buffer);
     }
 
-    public static uint AllocatorMaxSize(std.r* self)
+    public static uint AllocatorMaxSize(std.allocator* self)
     {
         return (4294967295);
     }
@@ -470,15 +470,15 @@ public unsafe partial class Module
         return (buffer);
     }
 
-    public static std.b* AppendOperator(std.b* self, std.b* _Right)
+    public static std.basic_string* AppendOperator(std.basic_string* self, std.basic_string* _Right)
     {
-        std.b* result = (Append(self, _Right, 0, 4294967295));
+        std.basic_string* result = (Append(self, _Right, 0, 4294967295));
         return (result);
     }
 
-    public static std.b* Append(std.b* self, std.b* _Right)
+    public static std.basic_string* Append(std.basic_string* self, std.basic_string* _Right)
     {
-        std.b* result = (Append(self, _Right, 0, 4294967295));
+        std.basic_string* result = (Append(self, _Right, 0, 4294967295));
         return (result);
     }
 
@@ -487,7 +487,7 @@ public unsafe partial class Module
     /// up takes a block of capacity + 1 from Allocate; the old block is given back once its text is
     /// copied.
     /// </summary>
-    public static void Grow(std.b* self, uint _Newsize)
+    public static void Grow(std.basic_string* self, uint _Newsize)
     {
         uint reserved = (*((uint*)((byte*)self + 24)));
         if (reserved < _Newsize)
@@ -498,11 +498,11 @@ public unsafe partial class Module
             {
                 newReserved = (_Newsize);
             }
-            sbyte* buffer = (Allocate(((std.r*)(self)), newReserved + 1));
+            sbyte* buffer = (Allocate(((std.allocator*)(self)), newReserved + 1));
             TraitsMove(buffer, MyPtr(self), Size(self) + 1);
             if (16 <= reserved)
             {
-                Deallocate(((std.r*)(self)), MyPtr(self), reserved + 1);
+                Deallocate(((std.allocator*)(self)), MyPtr(self), reserved + 1);
             }
             (*((int*)((byte*)self + 4))) = ((int)buffer);
             (*((int*)((byte*)self + 24))) = ((int)newReserved);
@@ -512,7 +512,7 @@ public unsafe partial class Module
     /// <summary>
     /// Sets the size and zero-terminates the text after it, so CStr and Data read it.
     /// </summary>
-    public static void SetSize(std.b* self, uint _Newsize)
+    public static void SetSize(std.basic_string* self, uint _Newsize)
     {
         sbyte terminator = (0);
         (*((int*)((byte*)self + 20))) = ((int)_Newsize);
@@ -523,7 +523,7 @@ public unsafe partial class Module
     /// Assigns at most _Count characters of _Right from _Roff; 4294967295 means all of the rest.
     /// _Right may be self: its text is then moved to the front.
     /// </summary>
-    public static std.b* Assign(std.b* self, std.b* _Right, uint _Roff, uint _Count)
+    public static std.basic_string* Assign(std.basic_string* self, std.basic_string* _Right, uint _Roff, uint _Count)
     {
         if (Size(_Right) < _Roff)
         {
@@ -542,7 +542,7 @@ public unsafe partial class Module
     /// <summary>
     /// Assigns the _Count characters at _Ptr. A pointer into self's own text is taken from self.
     /// </summary>
-    public static std.b* Assign(std.b* self, sbyte* _Ptr, uint _Count)
+    public static std.basic_string* Assign(std.basic_string* self, sbyte* _Ptr, uint _Count)
     {
         if (Inside(self, _Ptr))
         {
@@ -562,7 +562,7 @@ public unsafe partial class Module
     /// Appends at most _Count characters of _Right from _Roff; 4294967295 means all of the rest.
     /// _Right may be self: its text is read after the growth has moved it.
     /// </summary>
-    public static std.b* Append(std.b* self, std.b* _Right, uint _Roff, uint _Count)
+    public static std.basic_string* Append(std.basic_string* self, std.basic_string* _Right, uint _Roff, uint _Count)
     {
         uint size = (Size(self));
         if (Size(_Right) < _Roff)
@@ -586,7 +586,7 @@ public unsafe partial class Module
     /// <summary>
     /// Appends the _Count characters at _Ptr. A pointer into self's own text is taken from self.
     /// </summary>
-    public static std.b* Append(std.b* self, sbyte* _Ptr, uint _Count)
+    public static std.basic_string* Append(std.basic_string* self, sbyte* _Ptr, uint _Count)
     {
         if (Inside(self, _Ptr))
         {
@@ -607,7 +607,7 @@ public unsafe partial class Module
     /// The first position from _Off where the _Count characters at _Ptr stand, or 4294967295. An
     /// empty _Ptr is found at an _Off within the size.
     /// </summary>
-    public static uint FindString(std.b* self, sbyte* _Ptr, uint _Off, uint _Count)
+    public static uint FindString(std.basic_string* self, sbyte* _Ptr, uint _Off, uint _Count)
     {
         uint size = (Size(self));
         if ((_Count == 0) && (_Off <= size))

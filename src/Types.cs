@@ -9,13 +9,13 @@ namespace std
     /// The narrow string: text or heap pointer at 4, size at 20, capacity at 24.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size = 28)]
-    public struct b { }
+    public struct basic_string { }
 
     [StructLayout(LayoutKind.Sequential, Size = 28)]
-    public struct x { }
+    public struct _String_val { }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
-    public struct r { }
+    public struct allocator { }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     public struct a { }

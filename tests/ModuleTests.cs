@@ -56,7 +56,7 @@ public unsafe class ModuleTests
     [Fact]
     public void NarrowStrings()
     {
-        std.b s, t;
+        std.basic_string s, t;
         Module.ConstructString(&s, C("0123456789"));
         Module.Append(&s, C("abcdefghij"));
         Assert.True(Module.CStr(&s) != (sbyte*)((byte*)&s + 4));
