@@ -102,7 +102,7 @@ public unsafe partial class Module
         return (_Result);
     }
 
-    public static std.a* CopyAllocator(std.a* self, std.a* __unnamed000)
+    public static std.a* CopyAllocator(std.a* self, std.a* _Right)
     {
         return (self);
     }
@@ -403,7 +403,7 @@ public unsafe partial class Module
         return (self);
     }
 
-    public static std.allocator* ConstructCharAllocator(std.allocator* self, std.allocator* __unnamed000)
+    public static std.allocator* ConstructCharAllocator(std.allocator* self, std.allocator* _Right)
     {
         return (self);
     }
@@ -414,7 +414,7 @@ public unsafe partial class Module
         return (text);
     }
 
-    public static void Deallocate(std.allocator* self, sbyte* _Ptr, uint __unnamed001)
+    public static void Deallocate(std.allocator* self, sbyte* _Ptr, uint _Count)
     {
         delete(_Ptr);
     }
