@@ -307,7 +307,7 @@ public unsafe partial class Module
         (*((int*)((byte*)self + 24))) = (15);
         (*((int*)((byte*)self + 20))) = (0);
         (*((sbyte*)((byte*)self + 4))) = (0);
-        Assign(self, _Right, 0, 4294967295);
+        Assign(self, _Right, 0, uint.MaxValue);
         return (self);
     }
 
@@ -461,7 +461,7 @@ public unsafe partial class Module
 
     public static uint AllocatorMaxSize(std.allocator* self)
     {
-        return (4294967295);
+        return (uint.MaxValue);
     }
 
     public static sbyte* AllocateChars(uint _Count, sbyte* __unnamed001)
@@ -472,13 +472,13 @@ public unsafe partial class Module
 
     public static std.basic_string* AppendOperator(std.basic_string* self, std.basic_string* _Right)
     {
-        std.basic_string* result = (Append(self, _Right, 0, 4294967295));
+        std.basic_string* result = (Append(self, _Right, 0, uint.MaxValue));
         return (result);
     }
 
     public static std.basic_string* Append(std.basic_string* self, std.basic_string* _Right)
     {
-        std.basic_string* result = (Append(self, _Right, 0, 4294967295));
+        std.basic_string* result = (Append(self, _Right, 0, uint.MaxValue));
         return (result);
     }
 
@@ -520,7 +520,7 @@ public unsafe partial class Module
     }
 
     /// <summary>
-    /// Assigns at most _Count characters of _Right from _Roff; 4294967295 means all of the rest.
+    /// Assigns at most _Count characters of _Right from _Roff; uint.MaxValue means all of the rest.
     /// _Right may be self: its text is then moved to the front.
     /// </summary>
     public static std.basic_string* Assign(std.basic_string* self, std.basic_string* _Right, uint _Roff, uint _Count)
@@ -559,7 +559,7 @@ public unsafe partial class Module
     }
 
     /// <summary>
-    /// Appends at most _Count characters of _Right from _Roff; 4294967295 means all of the rest.
+    /// Appends at most _Count characters of _Right from _Roff; uint.MaxValue means all of the rest.
     /// _Right may be self: its text is read after the growth has moved it.
     /// </summary>
     public static std.basic_string* Append(std.basic_string* self, std.basic_string* _Right, uint _Roff, uint _Count)
@@ -604,7 +604,7 @@ public unsafe partial class Module
     }
 
     /// <summary>
-    /// The first position from _Off where the _Count characters at _Ptr stand, or 4294967295. An
+    /// The first position from _Off where the _Count characters at _Ptr stand, or uint.MaxValue. An
     /// empty _Ptr is found at an _Off within the size.
     /// </summary>
     public static uint FindString(std.basic_string* self, sbyte* _Ptr, uint _Off, uint _Count)
@@ -639,7 +639,7 @@ public unsafe partial class Module
                 candidate = (candidate + 1);
             }
         }
-        return (4294967295);
+        return (uint.MaxValue);
     }
 
     /// <summary>

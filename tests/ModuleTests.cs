@@ -71,9 +71,9 @@ public unsafe class ModuleTests
         Assert.Equal(15u, Module.Size(&t));
 
         Assert.Equal(25u, Module.FindString(&s, C("abc"), 11));
-        Assert.Equal(4294967295u, Module.FindString(&s, C("hijk"), 0));
+        Assert.Equal(uint.MaxValue, Module.FindString(&s, C("hijk"), 0));
         Assert.Equal(35u, Module.FindString(&s, C(""), 35));
-        Assert.Equal(4294967295u, Module.FindString(&s, C(""), 36));
+        Assert.Equal(uint.MaxValue, Module.FindString(&s, C(""), 36));
 
         Module.TidyString(&s);
         Module.TidyString(&t);
