@@ -80,8 +80,7 @@ public unsafe partial class Module
 
     public static uint TraitsLength(sbyte* _First)
     {
-        uint _Result = strlen(_First);
-        return (_Result);
+        return (strlen(_First));
     }
 
     [DllImport("MSVCR110.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true), SuppressUnmanagedCodeSecurity]
@@ -89,8 +88,7 @@ public unsafe partial class Module
 
     public static sbyte* TraitsFind(sbyte* _First, uint _Count, sbyte* _Ch)
     {
-        sbyte* _Result = ((sbyte*)memchr(_First, *_Ch, _Count));
-        return (_Result);
+        return ((sbyte*)memchr(_First, *_Ch, _Count));
     }
 
     [DllImport("MSVCR110.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true), SuppressUnmanagedCodeSecurity]
@@ -98,8 +96,7 @@ public unsafe partial class Module
 
     public static sbyte* TraitsMove(sbyte* _First1, sbyte* _First2, uint _Count)
     {
-        sbyte* _Result = ((sbyte*)memmove(_First1, _First2, _Count));
-        return (_Result);
+        return ((sbyte*)memmove(_First1, _First2, _Count));
     }
 
     public static std.a* CopyAllocator(std.a* self, std.a* _Right)
@@ -337,23 +334,20 @@ public unsafe partial class Module
     public static std.basic_string* AssignOperator(std.basic_string* self, sbyte* _Ptr)
     {
         uint length = (strlen(_Ptr));
-        std.basic_string* result = (Assign(self, _Ptr, length));
-        return (result);
+        return (Assign(self, _Ptr, length));
     }
 
     public static std.basic_string* AppendOperator(std.basic_string* self, sbyte* _Ptr)
     {
         uint length = (strlen(_Ptr));
-        std.basic_string* result = (Append(self, _Ptr, length));
-        return (result);
+        return (Append(self, _Ptr, length));
     }
 
     public static sbyte* CStr(std.basic_string* self)
     {
         // Selects the heap or inline buffer by capacity. The pointer is invalidated by any change
         // that moves the text.
-        sbyte* text = ((16) <= (*((uint*)((byte*)self + 24)))) ? ((sbyte*)(*((int*)((byte*)self + 4)))) : ((sbyte*)((byte*)self + 4));
-        return (text);
+        return (((16) <= (*((uint*)((byte*)self + 24)))) ? ((sbyte*)(*((int*)((byte*)self + 4)))) : ((sbyte*)((byte*)self + 4)));
     }
 
     public static uint Size(std.basic_string* self)
@@ -369,28 +363,24 @@ public unsafe partial class Module
     public static uint FindString(std.basic_string* self, sbyte* _Ptr, uint _Off)
     {
         uint length = (strlen(_Ptr));
-        uint position = (FindString(self, _Ptr, _Off, length));
-        return (position);
+        return (FindString(self, _Ptr, _Off, length));
     }
 
     public static std.basic_string* Append(std.basic_string* self, sbyte* _Ptr)
     {
         uint length = (strlen(_Ptr));
-        std.basic_string* result = (Append(self, _Ptr, length));
-        return (result);
+        return (Append(self, _Ptr, length));
     }
 
     public static std.basic_string* Assign(std.basic_string* self, sbyte* _Ptr)
     {
         uint length = (strlen(_Ptr));
-        std.basic_string* result = (Assign(self, _Ptr, length));
-        return (result);
+        return (Assign(self, _Ptr, length));
     }
 
     public static sbyte* Data(std.basic_string* self)
     {
-        sbyte* text = ((16) <= (*((uint*)((byte*)self + 24)))) ? ((sbyte*)(*((int*)((byte*)self + 4)))) : ((sbyte*)((byte*)self + 4));
-        return (text);
+        return (((16) <= (*((uint*)((byte*)self + 24)))) ? ((sbyte*)(*((int*)((byte*)self + 4)))) : ((sbyte*)((byte*)self + 4)));
     }
 
     public static std._String_val* ConstructStringValue(std._String_val* self, std.allocator* _Al)
@@ -410,8 +400,7 @@ public unsafe partial class Module
 
     public static sbyte* MyPtr(std.basic_string* self)
     {
-        sbyte* text = ((16) <= (*((uint*)((byte*)self + 24)))) ? ((sbyte*)(*((int*)((byte*)self + 4)))) : ((sbyte*)((byte*)self + 4));
-        return (text);
+        return (((16) <= (*((uint*)((byte*)self + 24)))) ? ((sbyte*)(*((int*)((byte*)self + 4)))) : ((sbyte*)((byte*)self + 4)));
     }
 
     public static void Deallocate(std.allocator* self, sbyte* _Ptr, uint _Count)
@@ -455,8 +444,7 @@ public unsafe partial class Module
 
     public static sbyte* Allocate(std.allocator* self, uint _Count)
     {
-        sbyte* buffer = ((sbyte*)(@new(_Count)));
-        return (buffer);
+        return ((sbyte*)(@new(_Count)));
     }
 
     public static uint AllocatorMaxSize(std.allocator* self)
@@ -466,20 +454,17 @@ public unsafe partial class Module
 
     public static sbyte* AllocateChars(uint _Count, sbyte* __unnamed001)
     {
-        sbyte* buffer = ((sbyte*)(@new(_Count)));
-        return (buffer);
+        return ((sbyte*)(@new(_Count)));
     }
 
     public static std.basic_string* AppendOperator(std.basic_string* self, std.basic_string* _Right)
     {
-        std.basic_string* result = (Append(self, _Right, 0, uint.MaxValue));
-        return (result);
+        return (Append(self, _Right, 0, uint.MaxValue));
     }
 
     public static std.basic_string* Append(std.basic_string* self, std.basic_string* _Right)
     {
-        std.basic_string* result = (Append(self, _Right, 0, uint.MaxValue));
-        return (result);
+        return (Append(self, _Right, 0, uint.MaxValue));
     }
 
     /// <summary>
