@@ -144,14 +144,14 @@ public unsafe partial class Module
         if (dirname == null)
         {
             (*(_errno())) = (2);
-            return ((DIR*)(0));
+            return (null);
         }
         // The 3 extra bytes are for a backslash, '*' and the terminator. A 257-character name
         // gives 260 and is rejected with ENAMETOOLONG (38).
         if ((strlen(dirname) + 3) >= 260)
         {
             (*(_errno())) = (38);
-            return ((DIR*)(0));
+            return (null);
         }
         // 864 bytes is 600 for the entry and find data plus a 264-byte pattern buffer.
         DIR* dir = ((DIR*)(malloc(864)));
@@ -169,9 +169,9 @@ public unsafe partial class Module
                 // separator.
                 if (pattern < end)
                 {
-                    if ((*((sbyte*)(end - 1))) != 92)
+                    if ((*(end - 1)) != 92)
                     {
-                        if ((*((sbyte*)(end - 1))) != 58)
+                        if ((*(end - 1)) != 58)
                         {
                             (*end) = (92);
                             end = (end + 1);
@@ -179,7 +179,7 @@ public unsafe partial class Module
                     }
                 }
                 (*end) = (42);
-                (*((sbyte*)(end + 1))) = (0);
+                (*(end + 1)) = (0);
                 // The longest accepted full path, 259 characters, plus "\*" and the terminator
                 // uses 262 of the 264 pattern bytes.
                 handle = (FindFirstFileA(pattern, ((_WIN32_FIND_DATAA*)((byte*)dir + 272))));
@@ -200,7 +200,7 @@ public unsafe partial class Module
             // On every failure path the block is freed and null is returned, so the caller owns
             // nothing.
             free(dir);
-            dir = ((DIR*)(0));
+            dir = (null);
         }
         return (dir);
     }
@@ -216,7 +216,7 @@ public unsafe partial class Module
         if (dirp == null)
         {
             (*(_errno())) = (9);
-            return ((dirent*)(0));
+            return (null);
         }
         if ((*((int*)((byte*)dirp + 592))) != 0)
         {
@@ -229,7 +229,7 @@ public unsafe partial class Module
             // touching the find API.
             if (handle == (-1))
             {
-                return ((dirent*)(0));
+                return (null);
             }
             if ((FindNextFileA(((void*)(handle)), ((_WIN32_FIND_DATAA*)((byte*)dirp + 272)))) == 0)
             {
@@ -237,7 +237,7 @@ public unsafe partial class Module
                 // CloseDirectory does not close it a second time.
                 FindClose(((void*)(*((int*)((byte*)dirp + 596)))));
                 (*((int*)((byte*)dirp + 596))) = (-1);
-                return ((dirent*)(0));
+                return (null);
             }
         }
         // The name is copied from cFileName, and byte 260 is always zeroed so the name is
@@ -613,7 +613,7 @@ public unsafe partial class Module
                     break;
                 }
                 uint matched = (1);
-                while ((matched < _Count) && ((*((sbyte*)(candidate + matched))) == (*((sbyte*)(_Ptr + matched)))))
+                while ((matched < _Count) && ((*(candidate + matched)) == (*(_Ptr + matched))))
                 {
                     matched = (matched + 1);
                 }
